@@ -14,7 +14,7 @@ namespace Pelratec.BasisTransport
     /// Compact and one for VistaDB, and the two read the same column positions into the same record
     /// types.
     /// </summary>
-    class cDb
+    public class cDb
     {
         /// <summary>
         /// SQL Server Compact insert of one card event into HISTORY with its local date and time.

@@ -4,7 +4,7 @@ namespace Pelratec.BasisTransport
     using System.Data.SqlServerCe;
 
     // *****************************************************
-    class cDbDSTValueRecord
+    public class cDbDSTValueRecord
     {
         /// <summary>
         /// Each change point is a cDbDateTime, so an invalid stored date prints as the fallback

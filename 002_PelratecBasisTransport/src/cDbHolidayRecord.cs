@@ -5,7 +5,7 @@ namespace Pelratec.BasisTransport
     using System.Data.SqlServerCe;
 
     // *****************************************************
-    class cDbHolidayRecord
+    public class cDbHolidayRecord
     {
         /// <summary>
         /// Type and NumDays are stored raw; a span of NumDays starting at Date is not checked here.

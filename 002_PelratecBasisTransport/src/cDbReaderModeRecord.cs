@@ -5,7 +5,7 @@ namespace Pelratec.BasisTransport
     using System.Data.SqlServerCe;
 
     // *****************************************************
-    class cDbReaderModeRecord
+    public class cDbReaderModeRecord
     {
         /// <summary>
         /// Gives a reader a StartMode and EndMode for a time zone; the mode bytes are stored raw

@@ -11,7 +11,7 @@ namespace Pelratec.BasisTransport
     /// <summary>
     /// Class representing database READER record.
     /// </summary>
-    class cDbReaderRecord
+    public class cDbReaderRecord
     {
         #region Constants
 

@@ -4,7 +4,7 @@ namespace Pelratec.BasisTransport
     using System.Data.SqlServerCe;
 
     // *****************************************************
-    class cDbUserReaderTzRecord
+    public class cDbUserReaderTzRecord
     {
         /// <summary>
         /// Joins a card number, a reader and a time zone; nothing here checks that the three ids
