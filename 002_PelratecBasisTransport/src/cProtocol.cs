@@ -313,9 +313,8 @@ namespace Pelratec.BasisTransport
                 // DTR is raised as soon as the port opens. CommAutoBaud later waits for the device
                 // to forget its last baud rate after DTR changes.
                 m_Port.DtrEnable = true;
-                // Null bytes are valid packet data, such as zero lengths, statuses and parity, so
-                // they must not be dropped.
-                m_Port.DiscardNull = false;
+                // Null bytes are valid packet data, such as zero lengths, statuses and parity;
+                // SerialPort keeps them, since DiscardNull is false by default.
                 m_Port.Open();
             }
             catch
