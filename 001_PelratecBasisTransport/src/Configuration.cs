@@ -342,13 +342,14 @@ namespace Pelratec.BasisTransport
                             String valueName = tokens[tokens.Length - 1];
                             try
                             {
-                                // GetValueKind throws IOException when the value does not exist
-                                // yet, and that case is ignored. A value of a different kind is
-                                // deleted first so the new kind takes its place.
+                                // A value that does not exist yet makes GetValueKind throw
+                                // IOException (on Mono it gives Unknown), and that case is
+                                // ignored. A value of a different kind is deleted first so the
+                                // new kind takes its place.
                                 RegistryValueKind kind = key.GetValueKind(valueName);                                
                                 if (item.ValueKind != kind)
                                 {
-                                    key.DeleteValue(valueName);
+                                    key.DeleteValue(valueName, false);
                                 }                                
                             }
                             catch (System.IO.IOException)

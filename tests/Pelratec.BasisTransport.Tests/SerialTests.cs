@@ -5,6 +5,9 @@ using System.Threading;
 using Xunit;
 using static Pelratec.BasisTransport.cProtocol;
 
+// cProtocol waits on fixed timings, so no other test runs beside the serial ones.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Pelratec.BasisTransport.Tests
 {
     /// <summary>
