@@ -56,38 +56,45 @@ namespace Panel.StandIn
             s_Out = new FileStream(args[0], FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
             Console.WriteLine("ready");
 
-            int b;
-            while ((b = s_In.ReadByte()) >= 0)
+            try
             {
-                switch (b)
+                int b;
+                while ((b = s_In.ReadByte()) >= 0)
                 {
-                    case COMM_OPEN:
-                    case COMM_TRANSFER:
-                        Send(COMM_ACK);
-                        break;
-                    case COMM_CLOSE:
-                        s_Baud = 9600;
-                        Send(COMM_ACK);
-                        break;
-                    case COMM_BAUDUP:
-                        if (s_Baud < s_MaxBaud)
-                        {
-                            s_Baud = BaudRates[Array.IndexOf(BaudRates, s_Baud) + 1];
+                    switch (b)
+                    {
+                        case COMM_OPEN:
+                        case COMM_TRANSFER:
                             Send(COMM_ACK);
-                        }
-                        else
-                        {
-                            Send(COMM_NAK);
-                        }
-                        break;
-                    case COMM_TEST:
-                        ReadBytes(100);
-                        Send(COMM_ACK);
-                        break;
-                    default:
-                        Packet((byte)b);
-                        break;
+                            break;
+                        case COMM_CLOSE:
+                            s_Baud = 9600;
+                            Send(COMM_ACK);
+                            break;
+                        case COMM_BAUDUP:
+                            if (s_Baud < s_MaxBaud)
+                            {
+                                s_Baud = BaudRates[Array.IndexOf(BaudRates, s_Baud) + 1];
+                                Send(COMM_ACK);
+                            }
+                            else
+                            {
+                                Send(COMM_NAK);
+                            }
+                            break;
+                        case COMM_TEST:
+                            ReadBytes(100);
+                            Send(COMM_ACK);
+                            break;
+                        default:
+                            Packet((byte)b);
+                            break;
+                    }
                 }
+            }
+            catch (IOException)
+            {
+                // The host's end of the pty has closed.
             }
             return 0;
         }
