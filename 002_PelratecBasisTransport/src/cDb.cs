@@ -70,8 +70,8 @@ namespace Pelratec.BasisTransport
             Command.Parameters.AddWithValue("@eventId", HistoryRecord.EventId);
             Command.Parameters.AddWithValue("@cardNumber", HistoryRecord.CardNumber);
             Command.Parameters.AddWithValue("@issueCode", HistoryRecord.IssueCode);
-            Command.Parameters.AddWithValue("@datetime", VistaDBType.DateTime);
-            Command.Parameters.AddWithValue("@datetime", HistoryRecord.DateTime.ToDateTime());
+            Command.Parameters.Add("@datetime", VistaDBType.DateTime);
+            Command.Parameters["@datetime"].Value = HistoryRecord.DateTime.ToDateTime();
             // UTC_TIME is derived from the local event time using this machine's current time
             // zone. For example, 10:00 local on a UTC+1 machine stores 09:00. The SQL Server
             // Compact table receives only the local DATE_TIME.
@@ -295,7 +295,7 @@ namespace Pelratec.BasisTransport
 
         /// <summary>
         /// Builds the card-holder record for one card number from USERS, reading activation and
-        /// deactivation dates, use limit, default PIN and flags.
+        /// deactivation dates, use limit, default PIN and flags. An unknown card number gives null.
         /// </summary>
         public cDbUserRecord GetUserRecord(SqlCeConnection Connection, int CardNumber)
         {
@@ -314,7 +314,11 @@ namespace Pelratec.BasisTransport
 
             SqlCeCommand Command = new SqlCeCommand(s, Connection);
             SqlCeDataReader Reader = Command.ExecuteReader();
-            Reader.Read();
+            if (!Reader.Read())
+            {
+                Reader.Close();
+                return null;
+            }
 
             cDbTzInterval DbTzInterval;
 
@@ -349,7 +353,11 @@ namespace Pelratec.BasisTransport
             // Command: get user using specified card number
             VistaDBCommand Command = new VistaDBCommand(" SELECT  *  FROM  [USERS]  WHERE  [CARD_NUMBER] = " + CardNumber.ToString(), Connection);
             VistaDBDataReader Reader = Command.ExecuteReader();
-            Reader.Read();
+            if (!Reader.Read())
+            {
+                Reader.Close();
+                return null;
+            }
 
             cDbTzInterval DbTzInterval;
 
@@ -378,7 +386,6 @@ namespace Pelratec.BasisTransport
         public int GetPanelTimezone(VistaDBConnection Connection)
         {
             VistaDBCommand Command = new VistaDBCommand(" SELECT  * FROM  Panel ", Connection);
-            Command.ExecuteReader();
 
             using (VistaDBDataReader Reader = Command.ExecuteReader())
             {

@@ -236,7 +236,7 @@ namespace Pelratec.BasisTransport
         public override string ToString()
         {
             return
-                "n" + String.Format("cDbReaderRecord:\r\n") +
+                "\n" + String.Format("cDbReaderRecord:\r\n") +
                 String.Format("    SysReaderId             ={0}\r\n", SysReaderId) +
                 String.Format("    ReaderId                ={0}\r\n", ReaderId) +
                 String.Format("    SysId                   ={0}\r\n", SysId) +

@@ -4318,6 +4318,7 @@ namespace Pelratec.BasisTransport
 
             /* create the ping thread */
             m_PingThread = new BackgroundWorker();
+            m_PingThread.WorkerSupportsCancellation = true;
             m_PingThread.DoWork += new DoWorkEventHandler(m_PingThread_DoWork);
             m_PingThread.RunWorkerAsync();
 
@@ -4354,6 +4355,9 @@ namespace Pelratec.BasisTransport
             // The thread checks m_bPingStop only between 250 ms sleeps, so stopping normally takes
             // up to about a quarter second plus any ping in progress.
             m_bPingStop     = true;
+            // A thread that outlasts the wait below still ends: its own worker stays cancelled
+            // after m_bPingStop is cleared for the next PingEnable.
+            m_PingThread.CancelAsync();
 
             /* kill the thread - time out based on timer (MAX_PING_STOP_TIMEOUT) */
             for (tickTimeout = MAX_PING_STOP_TIMEOUT; !m_bPingStopped && tickTimeout > 10; tickTimeout -= 10)
@@ -4371,7 +4375,10 @@ namespace Pelratec.BasisTransport
         private void m_PingThread_DoWork(Object sender, DoWorkEventArgs e)
         {
             /* Thread identification */
-            Thread.CurrentThread.Name = "PingThread";
+            if (Thread.CurrentThread.Name == null)
+            {
+                Thread.CurrentThread.Name = "PingThread";
+            }
 
             CMDPACKET_TYPE  SendPacket      = new CMDPACKET_TYPE();
             RSPPACKET_TYPE  ReceivePacket   = new RSPPACKET_TYPE();
@@ -4385,7 +4392,7 @@ namespace Pelratec.BasisTransport
             m_bPingSuspended    = false;
 
             /* ping periodically until asked to stop */
-            while (!m_bPingStop)
+            while (!m_bPingStop && !((BackgroundWorker)sender).CancellationPending)
             {
                 if (m_bPingEnable == true)
                 {

@@ -1,7 +1,6 @@
 // Stand-in for SQL Server Compact (System.Data.SqlServerCe), which can't be had here: only the
 // members this project calls, with the work handed on to SQLite (see SqliteStandIn.cs).
 using System.Data;
-using System.Data.Common;
 
 namespace System.Data.SqlServerCe
 {
@@ -19,13 +18,7 @@ namespace System.Data.SqlServerCe
 
     public class SqlCeResultSet : SqlCeDataReader { }
 
-    public class SqlCeParameterCollection : StandIn.ParameterCollection
-    {
-        public DbParameter Add(string name, SqlDbType type)
-        {
-            return AddWithValue(name, DBNull.Value);
-        }
-    }
+    public class SqlCeParameterCollection : StandIn.ParameterCollection { }
 
     public class SqlCeCommand : StandIn.Command<SqlCeDataReader, SqlCeParameterCollection>
     {

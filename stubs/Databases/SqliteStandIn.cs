@@ -60,8 +60,8 @@ namespace StandIn
     }
 
     /// <summary>
-    /// Adding a name again replaces the earlier value, so a type given first and the value given
-    /// after it leave the value.
+    /// A name can be added once: adding it again throws ArgumentException. A type given alone
+    /// adds the parameter with no value yet; the value is set through the indexer.
     /// </summary>
     public class ParameterCollection
     {
@@ -71,14 +71,14 @@ namespace StandIn
 
         public DbParameter AddWithValue(string name, object value)
         {
-            DbParameter p;
-            if (!Items.TryGetValue(name, out p))
-            {
-                p = new SqliteParameter(name);
-                Items.Add(name, p);
-            }
-            p.Value = value;
+            DbParameter p = new SqliteParameter(name, value);
+            Items.Add(name, p);
             return p;
+        }
+
+        public DbParameter Add(string name, Enum type)
+        {
+            return AddWithValue(name, DBNull.Value);
         }
     }
 

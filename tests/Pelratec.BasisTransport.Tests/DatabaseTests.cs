@@ -58,6 +58,8 @@ namespace Pelratec.BasisTransport.Tests
                 if (engine == "VistaDB")
                 {
                     Assert.Equal(5, cdb.GetPanelTimezone(db.Connection));
+                    // Nothing is left open that keeps another connection from writing.
+                    db.Query("UPDATE PANEL SET NAME = 'Main' WHERE PANEL_ID = 1", 0);
                 }
             }
         }
@@ -117,6 +119,7 @@ namespace Pelratec.BasisTransport.Tests
                 Assert.Empty(other.GetReaderFormatsFromSysReaderId(db.Connection));
                 Assert.False(new cDbReaderRecord(db.Connection, 12).GetPanelUseDst(db.Connection));
                 Assert.Equal(0, other.LastBadge);
+                Assert.Null(new cDb().GetUserRecord(db.Connection, 9999));
 
                 List<cDbUserTzRecord> guests = other.GetGuestUsers(db.Connection, 1001, 1002);
                 Assert.Equal(new[] { 1001, 1002 }, guests.Select(u => u.CardNumber));

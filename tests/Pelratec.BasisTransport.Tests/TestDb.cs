@@ -56,11 +56,14 @@ INSERT INTO TIMEZONE VALUES (1, '2000-01-01 08:00:00', '2000-01-01 17:30:00', 62
             }
         }
 
-        /// <summary>Reads the first columns of every row through a second connection.</summary>
+        /// <summary>
+        /// Reads the first columns of every row through a second connection, which waits a second
+        /// at most for a lock.
+        /// </summary>
         public List<object[]> Query(string sql, int columns)
         {
             List<object[]> rows = new List<object[]>();
-            SqlCeConnection c = new SqlCeConnection("Data Source=" + m_Path);
+            SqlCeConnection c = new SqlCeConnection("Data Source=" + m_Path + ";Default Timeout=1");
             c.Open();
             SqlCeDataReader r = new SqlCeCommand(sql, c).ExecuteReader();
             while (r.Read())
