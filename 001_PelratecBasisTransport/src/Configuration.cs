@@ -285,7 +285,12 @@ namespace Pelratec.BasisTransport
                             {
                                 if (key != null)
                                 {
+                                    RegistryKey parent = key;
                                     key = key.OpenSubKey(tokens[i]);
+                                    if (parent != rootKey)
+                                    {
+                                        parent.Close();
+                                    }
                                 }
                             }
 
@@ -303,8 +308,13 @@ namespace Pelratec.BasisTransport
                                     s_items[k] = item;
                                 }
 
+                                if (key != rootKey)
+                                {
+                                    key.Close();
+                                }
                             }
                         }
+                        rootKey.Close();
                     }
                 }
                 catch (Exception e)
@@ -336,7 +346,12 @@ namespace Pelratec.BasisTransport
                             RegistryKey key = rootKey;
                             for (int i = 0; i < tokens.Length - 1; i++)
                             {
+                                RegistryKey parent = key;
                                 key = key.CreateSubKey(tokens[i]);
+                                if (parent != rootKey)
+                                {
+                                    parent.Close();
+                                }
                             }
 
                             String valueName = tokens[tokens.Length - 1];
@@ -355,11 +370,16 @@ namespace Pelratec.BasisTransport
                             catch (System.IO.IOException)
                             {}
 
-                            // The kind is inferred from the runtime type, so a long is written as
-                            // a QWord, not the DWord recorded in the item.
-                            key.SetValue(valueName, item.Value);
+                            // Written with the kind recorded in the item, so a number is stored
+                            // as a DWord, not as text.
+                            key.SetValue(valueName, item.Value, item.ValueKind);
+                            if (key != rootKey)
+                            {
+                                key.Close();
+                            }
                         }
                     }
+                    rootKey.Close();
                 }
             }
         }
