@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Data.SqlServerCe;
 using System.Data;
 using System.Diagnostics;
@@ -21,8 +20,6 @@ namespace Pelratec.BasisTransport
         /// </summary>
         public void AddHistory(SqlCeConnection Connection, cDbHistoryRecord HistoryRecord)
         {
-            ASCIIEncoding encoding = new ASCIIEncoding();
-
             Trace.WriteLine(String.Format("cDb.AddHistory()"));
             // "DB<" marks data going into the database and "DB>" marks data read out, so the
             // direction of each record can be told apart in the trace.
@@ -57,8 +54,6 @@ namespace Pelratec.BasisTransport
         /// </summary>
         public void AddHistory(VistaDBConnection Connection, cDbHistoryRecord HistoryRecord)
         {
-            ASCIIEncoding encoding = new ASCIIEncoding();
-            string s = HistoryRecord.DateTime.ToDateTime().ToString();
             Trace.WriteLine(String.Format("cDb.AddHistory()"));
             Trace.WriteLine(String.Format("DB< {0}", HistoryRecord));
 
@@ -86,8 +81,6 @@ namespace Pelratec.BasisTransport
         public List<cDbDSTValueRecord> GetDstValues(SqlCeConnection Connection   )
         {
             Trace.WriteLine(String.Format("cDb.GetDstValues()"));
-
-            ASCIIEncoding encoding = new ASCIIEncoding();
 
             List<cDbDSTValueRecord> DstValues = new List<cDbDSTValueRecord>();
 
@@ -125,8 +118,6 @@ namespace Pelratec.BasisTransport
         {
             Trace.WriteLine(String.Format("cDb.GetDstValues()"));
 
-            ASCIIEncoding encoding = new ASCIIEncoding();
-
             List<cDbDSTValueRecord> DstValues = new List<cDbDSTValueRecord>();
 
             // Command: get all DST values
@@ -156,8 +147,6 @@ namespace Pelratec.BasisTransport
         public List<cDbHolidayRecord> GetHolidays(SqlCeConnection Connection )
         {
             Trace.WriteLine( String.Format("cDb.GetHolidays()"));
-
-            ASCIIEncoding encoding = new ASCIIEncoding();
 
             List<cDbHolidayRecord> Holidays = new List<cDbHolidayRecord>();
 
@@ -192,8 +181,6 @@ namespace Pelratec.BasisTransport
         {
             Trace.WriteLine(String.Format("cDb.GetHolidaysVista()"));
 
-            ASCIIEncoding encoding = new ASCIIEncoding();
-
             List<cDbHolidayRecord> Holidays = new List<cDbHolidayRecord>();
 
             // Command: get all holidays
@@ -224,8 +211,6 @@ namespace Pelratec.BasisTransport
         public List<cDbTzInterval> GetTzRecs(SqlCeConnection Connection, int TimezoneId)
         {
             Trace.WriteLine(String.Format("cDb.GetTzRecs(TimezoneId={0})", TimezoneId));
-
-            ASCIIEncoding encoding = new ASCIIEncoding();
 
             List<cDbTzInterval> DbTzIntervals = new List<cDbTzInterval>();
 
@@ -265,8 +250,6 @@ namespace Pelratec.BasisTransport
         public List<cDbTzInterval> GetTzRecs(VistaDBConnection Connection, int TimezoneId)
         {
             Trace.WriteLine(String.Format("cDb.GetTzRecs(TimezoneId={0})", TimezoneId));
-
-            ASCIIEncoding encoding = new ASCIIEncoding();
 
             List<cDbTzInterval> DbTzIntervals = new List<cDbTzInterval>();
 
@@ -320,10 +303,6 @@ namespace Pelratec.BasisTransport
                 return null;
             }
 
-            cDbTzInterval DbTzInterval;
-
-            DbTzInterval = new cDbTzInterval(); // interval
-
             // Ordinals 0 to 6 follow the physical column order of USERS because the query uses
             // SELECT *. Only the first matching row is used, so if a card number appears twice,
             // the later rows are ignored.
@@ -359,10 +338,6 @@ namespace Pelratec.BasisTransport
                 return null;
             }
 
-            cDbTzInterval DbTzInterval;
-
-            DbTzInterval = new cDbTzInterval(); // interval
-
             // Same ordinal layout as the SQL Server Compact overload; both must match the USERS
             // column order.
             DbUserRecord.CardNumber = Reader.GetInt32(0);
@@ -392,11 +367,6 @@ namespace Pelratec.BasisTransport
                 // Only the first row is considered. Any further Panel rows are ignored.
                 if (Reader.Read())
                 {
-                    // A stored 0 returns early with the same value the fall-through return gives,
-                    // so zero and "no panel row" look identical.
-                    if (Convert.ToInt32(Reader[0]) == 0)
-                        return 0;
-
                     // Convert.ToInt32 accepts any numeric column type here, unlike the typed Get
                     // calls used elsewhere.
                     return Convert.ToInt32(Reader[0]);

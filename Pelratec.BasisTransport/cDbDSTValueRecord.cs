@@ -1,8 +1,5 @@
 namespace Pelratec.BasisTransport
 {
-    using System.Net.Sockets;
-    using System.Data.SqlServerCe;
-
     // *****************************************************
     public class cDbDSTValueRecord
     {

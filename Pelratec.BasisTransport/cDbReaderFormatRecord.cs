@@ -2,10 +2,8 @@ namespace Pelratec.BasisTransport
 {
     using System;
     using System.Collections.Generic;
-    using System.Net.Sockets;
     using System.Diagnostics;
     using System.Data.SqlServerCe;
-    using System.Data;
     using VistaDB.Provider;
 
     // *****************************************************

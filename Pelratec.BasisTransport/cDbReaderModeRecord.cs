@@ -1,8 +1,6 @@
 namespace Pelratec.BasisTransport
 {
     using System;
-    using System.Net.Sockets;
-    using System.Data.SqlServerCe;
 
     // *****************************************************
     public class cDbReaderModeRecord

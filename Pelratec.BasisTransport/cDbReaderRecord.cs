@@ -272,7 +272,7 @@ namespace Pelratec.BasisTransport
                 // ReaderFlags holds one option per bit; this is the top bit, 0x80, and the
                 // properties below test 0x40 down to 0x04 in turn, leaving the two low bits unused
                 // here.
-                return ((ReaderFlags & 0x80) > 0 ? true : false);
+                return (ReaderFlags & 0x80) > 0;
             }
         }
 
@@ -283,7 +283,7 @@ namespace Pelratec.BasisTransport
         {
             get
             {
-                return ((ReaderFlags & 0x40) > 0 ? true : false);
+                return (ReaderFlags & 0x40) > 0;
             }
         }
 
@@ -294,7 +294,7 @@ namespace Pelratec.BasisTransport
         {
             get
             {
-                return ((ReaderFlags & 0x20) > 0 ? true : false);
+                return (ReaderFlags & 0x20) > 0;
             }
         }
 
@@ -305,7 +305,7 @@ namespace Pelratec.BasisTransport
         {
             get
             {
-                return ((ReaderFlags & 0x10) > 0 ? true : false);
+                return (ReaderFlags & 0x10) > 0;
             }
         }
 
@@ -316,7 +316,7 @@ namespace Pelratec.BasisTransport
         {
             get
             {
-                return ((ReaderFlags & 0x08) > 0 ? true : false);
+                return (ReaderFlags & 0x08) > 0;
             }
         }
 
@@ -327,7 +327,7 @@ namespace Pelratec.BasisTransport
         {
             get
             {
-                return ((ReaderFlags & 0x04) > 0 ? true : false);
+                return (ReaderFlags & 0x04) > 0;
             }
         }
 
@@ -515,7 +515,6 @@ namespace Pelratec.BasisTransport
             Trace.WriteLine(String.Format("cDbReaderRecord.GetReaderFormatsFromSysReaderId(SYS_READER_ID={0})",
                 SysReaderId));
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbReaderFormatRecord> TempDbReaderFormatRecord = new List<cDbReaderFormatRecord>();
             SqlCeCommand SelectCmd = new
                 SqlCeCommand(String.Format(" SELECT  *  FROM  READER_FORMAT  WHERE  SYS_READER_ID = {0}", SysReaderId), Connection);
@@ -546,7 +545,6 @@ namespace Pelratec.BasisTransport
             Trace.WriteLine(String.Format("cDbReaderRecord.GetReaderFormatsFromSysReaderIdVista(SYS_READER_ID={0})",
                 SysReaderId));
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbReaderFormatRecord> TempDbReaderFormatRecord = new List<cDbReaderFormatRecord>();
             VistaDBCommand SelectCmd = new
                 VistaDBCommand(String.Format(" SELECT  *  FROM  READER_FORMAT  WHERE  SYS_READER_ID = {0}", SysReaderId), Connection);
@@ -577,7 +575,6 @@ namespace Pelratec.BasisTransport
             Trace.WriteLine(String.Format("cDbReaderRecord.GetReaderModesFromSysReaderId(SYS_READER_ID={0})",
                 SysReaderId));
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbReaderModeRecord> TempDbReaderModeRecord = new List<cDbReaderModeRecord>();
             SqlCeCommand SelectCmd = new
                 SqlCeCommand(String.Format(" SELECT  *  FROM  READER_MODE  WHERE  SYS_READER_ID = {0}", SysReaderId), Connection);
@@ -610,7 +607,6 @@ namespace Pelratec.BasisTransport
             Trace.WriteLine(String.Format("cDbReaderRecord.GetReaderModesFromSysReaderIdVista(SYS_READER_ID={0})",
                 SysReaderId));
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbReaderModeRecord> TempDbReaderModeRecord = new List<cDbReaderModeRecord>();
             VistaDBCommand SelectCmd = new
                 VistaDBCommand(String.Format(" SELECT  *  FROM  READER_MODE  WHERE  SYS_READER_ID = {0}", SysReaderId), Connection);
@@ -642,7 +638,6 @@ namespace Pelratec.BasisTransport
             Trace.WriteLine(String.Format("GetUsersFromSysReaderId(SYS_READER_ID={0})",
                 SysReaderId));
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbUserTzRecord> TempDbUserTzRecord = new List<cDbUserTzRecord>();
             // The join yields one row per time zone assignment, so a user with several time zones
             // on this reader appears once for each, and the time zone ID arrives as the column
@@ -683,7 +678,6 @@ namespace Pelratec.BasisTransport
             Trace.WriteLine(String.Format("GetUsersFromSysReaderIdVista(SYS_READER_ID={0})",
                 SysReaderId));
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbUserTzRecord> TempDbUserTzRecord = new List<cDbUserTzRecord>();
             // The join yields one row per time zone assignment, so a user with several time zones
             // on this reader appears once for each, and the time zone ID arrives as the column
@@ -723,7 +717,6 @@ namespace Pelratec.BasisTransport
         {
             Trace.WriteLine("GetGuestUsers");
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbUserTzRecord> TempDbUserTzRecord = new List<cDbUserTzRecord>();
             // Both bounds are inclusive and the range is not tied to this reader; SysReaderId is
             // passed to Format but the text has no placeholder for it.
@@ -762,7 +755,6 @@ namespace Pelratec.BasisTransport
         {
             Trace.WriteLine("GetGuestUsersVista");
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbUserTzRecord> TempDbUserTzRecord = new List<cDbUserTzRecord>();
             // Both bounds are inclusive and the range is not tied to this reader; SysReaderId is
             // passed to Format but the text has no placeholder for it.
@@ -802,7 +794,6 @@ namespace Pelratec.BasisTransport
             Trace.WriteLine(String.Format("cDbReaderRecord.GetUserRdrTzFromSysReaderId(SYS_READER_ID={0})",
                 SysReaderId));
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbUserReaderTzRecord> TempDbUserReaderTzRecord = new List<cDbUserReaderTzRecord>();
             SqlCeCommand SelectCmd = new SqlCeCommand(String.Format(
 " SELECT  *  FROM  USER_READER_TZ  WHERE  SYS_READER_ID = {0}", SysReaderId), Connection);
@@ -835,7 +826,6 @@ namespace Pelratec.BasisTransport
             Trace.WriteLine(String.Format("cDbReaderRecord.GetUserRdrTzFromSysReaderIdVista(SYS_READER_ID={0})",
                 SysReaderId));
 
-            ASCIIEncoding ascii = new ASCIIEncoding();
             List<cDbUserReaderTzRecord> TempDbUserReaderTzRecord = new List<cDbUserReaderTzRecord>();
             VistaDBCommand SelectCmd = new VistaDBCommand(String.Format(
 " SELECT  *  FROM  USER_READER_TZ  WHERE  SYS_READER_ID = {0}", SysReaderId), Connection);
@@ -949,7 +939,7 @@ namespace Pelratec.BasisTransport
 
                 // Bit 0x01 of PANEL_FLAGS marks DST use; if no panel row matches SysId the result
                 // stays false.
-                Result = (flags & UseDstMask) > 0 ? true : false;
+                Result = (flags & UseDstMask) > 0;
             }
             SelectReader.Close();
 
@@ -978,7 +968,7 @@ namespace Pelratec.BasisTransport
 
                 // Bit 0x01 of PANEL_FLAGS marks DST use; if no panel row matches SysId the result
                 // stays false.
-                Result = (flags & UseDstMask) > 0 ? true : false;
+                Result = (flags & UseDstMask) > 0;
             }
             SelectReader.Close();
 

@@ -1,8 +1,6 @@
 namespace Pelratec.BasisTransport
 {
     using System;
-    using System.Net.Sockets;
-    using System.Data.SqlServerCe;
 
     // *****************************************************
     public class cDbUserRecord
@@ -48,8 +46,7 @@ namespace Pelratec.BasisTransport
         public override string ToString()
         {
             return
-                string.Format("") +
-                string.Format("cDbUserRecord:\r\n") +
+                "cDbUserRecord:\r\n" +
                 string.Format("    CardNumber              ={0}\r\n", CardNumber) +
                 string.Format("    IssueCode               ={0}\r\n", IssueCode) +
                 string.Format("    Activate                ={0}\r\n", Activate) +
@@ -104,8 +101,7 @@ namespace Pelratec.BasisTransport
         public override string ToString()
         {
             return
-                string.Format("") +
-                string.Format("cDbUserTzRecord:\r\n") +
+                "cDbUserTzRecord:\r\n" +
                 string.Format("    CardNumber              ={0}\r\n", CardNumber) +
                 string.Format("    IssueCode               ={0}\r\n", IssueCode) +
                 string.Format("    Activate                ={0}\r\n", Activate) +
