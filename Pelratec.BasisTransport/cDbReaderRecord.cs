@@ -862,7 +862,7 @@ namespace Pelratec.BasisTransport
 
             // 42 bytes holds 21 UTF-16 characters; when no PANEL row matches SysId the array is
             // returned all zero.
-            byte[] TempByteArray = new Byte[42];
+            byte[] TempByteArray = new Byte[cProtocol.MAX_PASSWORD_LENGTH];
             SqlCeCommand SelectCmd = new
                 SqlCeCommand(String.Format(" SELECT  PASSWD, NAME  FROM  PANEL  WHERE  PANEL_ID = {0}", SysId), Connection);
             SqlCeDataReader SelectReader = SelectCmd.ExecuteReader();
@@ -896,7 +896,7 @@ namespace Pelratec.BasisTransport
 
             // 42 bytes holds 21 UTF-16 characters; when no PANEL row matches SysId the array is
             // returned all zero.
-            byte[] TempByteArray = new Byte[42];
+            byte[] TempByteArray = new Byte[cProtocol.MAX_PASSWORD_LENGTH];
             VistaDBCommand SelectCmd = new
                 VistaDBCommand(String.Format(" SELECT  PASSWD, NAME  FROM  PANEL  WHERE  PANEL_ID = {0}", SysId), Connection);
             VistaDBDataReader SelectReader = SelectCmd.ExecuteReader();

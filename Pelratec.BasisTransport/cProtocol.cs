@@ -391,7 +391,7 @@ namespace Pelratec.BasisTransport
                         // The three header bytes, command, status and length, are read only once
                         // all of them are buffered. This keeps them from being split across loop
                         // passes.
-                        if (m_Port.BytesToRead >= 3)
+                        if (m_Port.BytesToRead >= TRANPROT_RX_HDR_SIZE)
                         {
                             /* Acknowledge: reflected command, 0, expected length of data */
                             RspPacket.Command = (byte)m_Port.ReadByte(); // only used to confirm commands
@@ -494,7 +494,7 @@ namespace Pelratec.BasisTransport
             // command 0x21 with no data, the parity is 0x21 ^ 0x00 = 0x21.
             byte Parity = 0x00;
 
-            Parity ^= (byte) ((UInt32) MsgPacket.Command ^ (UInt32) MsgPacket.DataLength);
+            Parity ^= (byte)(MsgPacket.Command ^ MsgPacket.DataLength);
 
             for (UInt32 i = 0; i < MsgPacket.DataLength; i++)
             {
@@ -517,7 +517,7 @@ namespace Pelratec.BasisTransport
 
             // The status byte is part of the checked sum on the receive side only, because command
             // packets have no status.
-            Parity ^= (byte) ((UInt32) MsgPacket.Command ^ (UInt32) MsgPacket.DataLength ^ (UInt32) MsgPacket.Status);
+            Parity ^= (byte)(MsgPacket.Command ^ MsgPacket.DataLength ^ MsgPacket.Status);
 
             // The received parity byte is included in the XOR, so a correct packet folds to zero.
             for (UInt32 i = 0; i < (MsgPacket.DataLength + 1); i++)
@@ -712,7 +712,7 @@ namespace Pelratec.BasisTransport
             Thread.Sleep(MAX_PROT_TIMEOUT);
 
             /* find the current baud rate index */
-            lCurrentBaud = (long)m_Port.BaudRate;
+            lCurrentBaud = m_Port.BaudRate;
 
             // The search finds where the port's current rate sits in lBaudRates so stepping starts
             // from there.
@@ -2657,8 +2657,7 @@ namespace Pelratec.BasisTransport
         public class _DATETIME
         {
             /// <summary>
-            /// 3 + 2 = 5 bytes. Other records hard-code this 5 in places, so the two must change
-            /// together.
+            /// 3 + 2 = 5 bytes.
             /// </summary>
             public const byte SIZE_IN_BYTES = _DATE.SIZE_IN_BYTES + _TIME.SIZE_IN_BYTES;
 
@@ -3189,7 +3188,7 @@ namespace Pelratec.BasisTransport
 
                 /* Event ID */
                 event_id = data[index];
-                index += 1;
+                index += sizeof(byte);
                 /* Token ID */
                 token_id = BitConverter.ToUInt32(data, index);
                 index += sizeof(UInt32);
@@ -3200,8 +3199,7 @@ namespace Pelratec.BasisTransport
 
                 /* date time stamp */
                 dt.FromByteArray(data, index);
-                // The 5 here is _DATETIME.SIZE_IN_BYTES.
-                index += 5;
+                index += _DATETIME.SIZE_IN_BYTES;
             }
 
             public override string ToString()
@@ -3389,8 +3387,8 @@ namespace Pelratec.BasisTransport
             {
                 start   = new _TIME();
                 end     = new _TIME();
-                dow     = (byte)0x00;
-                type    = (byte)0x00;
+                dow     = 0x00;
+                type    = 0x00;
             }
 
             public byte[] ToByteArray()
@@ -3449,14 +3447,14 @@ namespace Pelratec.BasisTransport
             /// 4 + 6 × 6 = 40 bytes. The array size 6 is repeated in the constructor and in both
             /// loops, so all of them must change together.
             /// </summary>
-            public const byte SIZE_IN_BYTES = 4 + (6 * (_TIME.SIZE_IN_BYTES + _TIME.SIZE_IN_BYTES + 2));
+            public const byte SIZE_IN_BYTES = 4 + (6 * TZ_INTERVAL.SIZE_IN_BYTES);
 
             public UInt32 tz_id;                        // token schedule number - tied to tokens in tokenfcn tz[4]
             public TZ_INTERVAL[] tz_interval;          // the intervals of this timezone
 
             public TIMEZONE()
             {
-                tz_id       = (UInt32)0;
+                tz_id       = 0;
                 tz_interval = new TZ_INTERVAL[6];
 
                 for (int i = 0; i < 6; i++)
@@ -3477,9 +3475,8 @@ namespace Pelratec.BasisTransport
                 /* tz interval[DOW] */
                 for (int i = 0; i < 6; i++)
                 {
-                    // Each interval takes TZ_INTERVAL.SIZE_IN_BYTES, which is 6.
-                    Buffer.BlockCopy(tz_interval[i].ToByteArray(), 0, data, index, (_TIME.SIZE_IN_BYTES + _TIME.SIZE_IN_BYTES + 2));
-                    index += (_TIME.SIZE_IN_BYTES + _TIME.SIZE_IN_BYTES + 2);
+                    Buffer.BlockCopy(tz_interval[i].ToByteArray(), 0, data, index, TZ_INTERVAL.SIZE_IN_BYTES);
+                    index += TZ_INTERVAL.SIZE_IN_BYTES;
                 }
 
                 return data;
@@ -3497,7 +3494,7 @@ namespace Pelratec.BasisTransport
                 for (int i = 0; i < 6; i++)
                 {
                     tz_interval[i].FromByteArray(data, index);
-                    index += (_TIME.SIZE_IN_BYTES + _TIME.SIZE_IN_BYTES + 2);
+                    index += TZ_INTERVAL.SIZE_IN_BYTES;
                 }
             }
 
@@ -3791,14 +3788,14 @@ namespace Pelratec.BasisTransport
                 byte[] data = new byte[SIZE_IN_BYTES];
                 int index = 0;
 
-                Buffer.BlockCopy(this.standard.ToByteArray(), 0, data, index, 5);
-                index += 5;
+                Buffer.BlockCopy(this.standard.ToByteArray(), 0, data, index, _DATETIME.SIZE_IN_BYTES);
+                index += _DATETIME.SIZE_IN_BYTES;
 
                 Buffer.BlockCopy(BitConverter.GetBytes(this.standard_bias), 0, data, index, sizeof(UInt32));
                 index += sizeof(UInt32);
 
-                Buffer.BlockCopy(this.daylight.ToByteArray(), 0, data, index, 5);
-                index += 5;
+                Buffer.BlockCopy(this.daylight.ToByteArray(), 0, data, index, _DATETIME.SIZE_IN_BYTES);
+                index += _DATETIME.SIZE_IN_BYTES;
 
                 Buffer.BlockCopy(BitConverter.GetBytes(this.daylight_bias), 0, data, index, sizeof(UInt32));
                 index += sizeof(UInt32);
@@ -3812,7 +3809,7 @@ namespace Pelratec.BasisTransport
 
                 /* standard */
                 standard.FromByteArray(data, index);
-                index += 5;
+                index += _DATETIME.SIZE_IN_BYTES;
 
                 /* standard_bias */
                 standard_bias = BitConverter.ToUInt32(data, index);
@@ -3820,7 +3817,7 @@ namespace Pelratec.BasisTransport
 
                 /* daylight */
                 daylight.FromByteArray(data, index);
-                index += 5;
+                index += _DATETIME.SIZE_IN_BYTES;
 
                 /* daylight_bias */
                 daylight_bias = BitConverter.ToUInt32(data, index);
@@ -4213,7 +4210,7 @@ namespace Pelratec.BasisTransport
                     buffer[1] = DataLength;
                     // Copying DataLength + 1 bytes carries the parity byte that CalcTXParity
                     // placed after the data.
-                    System.Buffer.BlockCopy(Data, 0, buffer, 2, DataLength + 1);
+                    System.Buffer.BlockCopy(Data, 0, buffer, TRANPROT_TX_HDR_SIZE, DataLength + 1);
                     return buffer;
                 }
             }
@@ -4263,7 +4260,7 @@ namespace Pelratec.BasisTransport
                     buffer[0] = Command;
                     buffer[1] = Status;
                     buffer[2] = DataLength;
-                    System.Buffer.BlockCopy(Data, 0, buffer, 3, DataLength + 1);
+                    System.Buffer.BlockCopy(Data, 0, buffer, TRANPROT_RX_HDR_SIZE, DataLength + 1);
                     return buffer;
                 }
             }
