@@ -466,7 +466,7 @@ namespace Pelratec.BasisTransport
 
                         return ErrorCode.PROT_SUCCESS;
                     }
-                } // bValidData
+                } // bDataValid
                 else
                 {
                     Trace.WriteLine(string.Format(
@@ -686,7 +686,7 @@ namespace Pelratec.BasisTransport
             int     i;
             long    lCurrentBaud;
             byte[]  bTestBytes  = new byte[MAX_AUTO_TIMEOUT];
-            byte    bBitMask;
+            byte    bIndex;
 
             lActualBaud = 0;
 
@@ -698,9 +698,9 @@ namespace Pelratec.BasisTransport
                 return ErrorCode.PROT_FAILED;
 
             /* fill the array with alternating bit masks to use for testing integrity and baud rate */
-            for (bBitMask = 0; bBitMask < MAX_AUTO_TIMEOUT; bBitMask++)
+            for (bIndex = 0; bIndex < MAX_AUTO_TIMEOUT; bIndex++)
             {
-                bTestBytes[bBitMask] = (bBitMask % 2) == 0x00 ? (byte)0x55 : (byte)0xAA;
+                bTestBytes[bIndex] = (bIndex % 2) == 0x00 ? (byte)0x55 : (byte)0xAA;
             }
 
             /* verify port is open */
