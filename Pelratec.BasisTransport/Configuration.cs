@@ -371,8 +371,16 @@ namespace Pelratec.BasisTransport
                             {}
 
                             // Written with the kind recorded in the item, so a number is stored
-                            // as a DWord, not as text.
-                            key.SetValue(valueName, item.Value, item.ValueKind);
+                            // as a DWord; one that a DWord cannot hold is refused with
+                            // ArgumentException and stored as its text, which GetInt64 parses.
+                            try
+                            {
+                                key.SetValue(valueName, item.Value, item.ValueKind);
+                            }
+                            catch (ArgumentException)
+                            {
+                                key.SetValue(valueName, item.Value.ToString());
+                            }
                             if (key != rootKey)
                             {
                                 key.Close();

@@ -50,6 +50,18 @@ namespace Pelratec.BasisTransport.Tests
         }
 
         [Fact]
+        public void ANumberBeyondADWordIsSavedAsTextWithTheItemsAfterIt()
+        {
+            Configuration.MaxBaud = 123456789012;
+            Configuration.SetString("After", "kept");
+            Configuration.Save();
+            Configuration.Load();
+
+            Assert.Equal(123456789012, Configuration.MaxBaud);
+            Assert.Equal("kept", Registry.CurrentUser.OpenSubKey(Configuration.m_rootPath).GetValue("After"));
+        }
+
+        [Fact]
         public void GettersReadTheirSpellings()
         {
             foreach (string yes in new[] { "TRUE", "true", "Yes", "1" })
